@@ -1,5 +1,6 @@
 // Stand-in for the Windows registry, which these machines lack. A key is a folder under the folder
-// named by REGISTRY_ROOT (default: ./registry); a value is a file holding its text.
+// named by REGISTRY_ROOT (default: ./registry); a value is a file holding its text, a whole
+// number read as a DWORD (int).
 namespace Microsoft.Win32;
 
 internal static class Registry
@@ -15,7 +16,6 @@ internal sealed class RegistryKey(string folder) : IDisposable
         return Directory.Exists(path) ? new(path) : null;
     }
 
-    /// <summary>A whole number reads as a DWORD (int), any other text as a string.</summary>
     public object? GetValue(string name)
     {
         var path = Path.Combine(folder, name);
