@@ -73,7 +73,7 @@ public sealed class RatchetUpdateChecker(RatchetUpdateCheckerConfig config)
         foreach (var (url, timeout) in endpoints)
         {
             // Only an unreachable endpoint hands on to the next one.
-            using var response = await SendAsync(new(HttpMethod.Get, $"{url.TrimEnd('/')}/{path}"), timeout, cancellationToken);
+            using var response = await SendAsync(new(HttpMethod.Get, Url(url, path)), timeout, cancellationToken);
             if (response is null) continue;
             if (response.StatusCode == HttpStatusCode.NotFound) return UpdateCheckStatus.ProductNotFound;
             try
@@ -99,7 +99,7 @@ public sealed class RatchetUpdateChecker(RatchetUpdateCheckerConfig config)
         {
             if (key is null) return RatchetState = RatchetState.NotInstalled;
         }
-        using var response = await SendAsync(new(HttpMethod.Get, LocalUrl("")), config.LocalTimeout, cancellationToken);
+        using var response = await SendAsync(new(HttpMethod.Get, Url(config.RatchetServiceUrl, "")), config.LocalTimeout, cancellationToken);
         return RatchetState = response is null ? RatchetState.NotRunning
             : File.Exists(Path.Combine(config.RatchetAppsPath, $"{config.ProductGuid}.json")) ? RatchetState.Managed
             : RatchetState.NotManaged;
@@ -107,7 +107,7 @@ public sealed class RatchetUpdateChecker(RatchetUpdateCheckerConfig config)
 
     public async Task<AddToRatchetStatus> AddToRatchetAsync(CancellationToken cancellationToken = default)
     {
-        var request = new HttpRequestMessage(HttpMethod.Post, LocalUrl($"api/apps/{config.ProductGuid}"))
+        var request = new HttpRequestMessage(HttpMethod.Post, Url(config.RatchetServiceUrl, $"api/apps/{config.ProductGuid}"))
         {
             Content = JsonContent.Create(new { name = config.AppName })
         };
@@ -136,7 +136,7 @@ public sealed class RatchetUpdateChecker(RatchetUpdateCheckerConfig config)
 
     private string ReminderFile => Path.Combine(config.ReminderStatePath, $"{config.ProductGuid}.txt");
 
-    private string LocalUrl(string path) => $"{config.RatchetServiceUrl.TrimEnd('/')}/{path}";
+    private static string Url(string baseUrl, string path) => $"{baseUrl.TrimEnd('/')}/{path}";
 
     /// <summary>Null when no answer comes within the timeout.</summary>
     private static async Task<HttpResponseMessage?> SendAsync(HttpRequestMessage request, TimeSpan timeout,
